@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Monocle;
 using Celeste;

@@ -2,13 +2,11 @@ using Monocle;
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using MonoMod.Utils;
 using Celeste.Mod.ZalrotrasDSides;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using System.Runtime.Remoting.Messaging;
 using static Celeste.Textbox;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace Celeste.Mod.ZalrotrasDSides
 {

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Monocle;
 using Celeste;
-using FMOD.Studio;
 using Celeste.Mod.Entities;
 using Celeste.Mod.ZalrotrasDSides;
 
