@@ -330,9 +330,12 @@ namespace Celeste.Mod.ZalrotrasDSides
                     level.OnEndOfFrame += delegate
                     {
                         CassetteBlockManager entity = level.Tracker.GetEntity<CassetteBlockManager>();
-                        entity.StopBlocks();
-                        entity.Active = false;
-                        entity.RemoveSelf();
+                        if (entity != null)
+                        {
+                            entity.StopBlocks();
+                            entity.Active = false;
+                            entity.RemoveSelf();
+                        }
 
                         level.TeleportTo(player, "gold00", Player.IntroTypes.WakeUp);
                         if (level.Wipe != null)

@@ -61,7 +61,10 @@ namespace Celeste.Mod.ZalrotrasDSides {
             Speed.Y = Calc.Approach(Speed.Y, 200f, num * Engine.DeltaTime);
             float num2 = 350f;
             if (Speed.Y > 0f) {
-                Speed.Y = 0f;
+                // A held heart is kept from falling; a loose one falls.
+                if (Hold.IsHeld) {
+                    Speed.Y = 0f;
+                }
                 num2 *= 0.5f;
             }
             Speed.X = Calc.Approach(Speed.X, 0f, num2 * Engine.DeltaTime);

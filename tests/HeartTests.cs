@@ -56,6 +56,10 @@ namespace Tests
             Assert.False(host.Level.Frozen || host.Level.Ended);
             Assert.Equal(1f, Engine.TimeRate);
 
+            host = Play.Start(map.Replace("cassetteBlockManager 0 0\n", "") + "confirm");
+            host.Play(300);
+            Assert.Equal("gold00", host.Level.Session.Level);
+
             host = Play.Start(map + "grab");
             host.Play(500);
             Assert.True(host.Level.Ended);

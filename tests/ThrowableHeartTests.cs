@@ -38,21 +38,25 @@ namespace Tests
         }
 
         [Fact]
-        public void ThrownAtAWallItReboundsAndAtACeilingItStops()
+        public void ThrownAtAWallItReboundsAtACeilingItStopsAndThenItFallsToTheFloor()
         {
             Host host = Play.Start(Heart + "solid 150 60 width=8 height=60\nsolid 100 79 width=50 height=10\n@3 throw 1 0");
             host.Play(4);
             Holdable hold = Play.Hold(host);
             float right = 0f;
-            for (int frame = 0; frame < 30; frame++)
+            float top = 100f;
+            for (int frame = 0; frame < 90; frame++)
             {
                 host.Play(1);
                 right = Math.Max(right, hold.Entity.X);
+                top = Math.Min(top, hold.Entity.Y);
             }
             Assert.Equal(146f, right);
             Assert.True(hold.Entity.X < right);
-            Assert.Equal(94f, hold.Entity.Y);
-            Assert.Equal(0f, hold.SpeedGetter().Y);
+            Assert.Equal(94f, top);
+            Assert.Equal(163f, hold.Entity.Y);
+            Assert.InRange(hold.SpeedGetter().Y, 0f, 30f);
+            Assert.Equal(2, Play.Lines("sound event:/game/general/crystalheart_bounce"));
         }
 
         [Theory]
