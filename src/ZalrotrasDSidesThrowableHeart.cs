@@ -52,22 +52,22 @@ namespace Celeste.Mod.ZalrotrasDSides {
             bounceSfxDelay -= Engine.DeltaTime;
             bounceImmunityDelay -= Engine.DeltaTime;
 
-            float num = 800f;
+            float gravity = 800f;
             // Gravity eases to half near the top of an arc, where vertical speed is within 30
             // either way.
             if (Math.Abs(Speed.Y) <= 30f) {
-                num *= 0.5f;
+                gravity *= 0.5f;
             }
-            Speed.Y = Calc.Approach(Speed.Y, 200f, num * Engine.DeltaTime);
-            float num2 = 350f;
+            Speed.Y = Calc.Approach(Speed.Y, 200f, gravity * Engine.DeltaTime);
+            float friction = 350f;
             if (Speed.Y > 0f) {
                 // A held heart is kept from falling; a loose one falls.
                 if (Hold.IsHeld) {
                     Speed.Y = 0f;
                 }
-                num2 *= 0.5f;
+                friction *= 0.5f;
             }
-            Speed.X = Calc.Approach(Speed.X, 0f, num2 * Engine.DeltaTime);
+            Speed.X = Calc.Approach(Speed.X, 0f, friction * Engine.DeltaTime);
             MoveH(Speed.X * Engine.DeltaTime, onCollideH);
             MoveV(Speed.Y * Engine.DeltaTime, onCollideV);
         }
