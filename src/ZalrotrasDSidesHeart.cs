@@ -39,7 +39,7 @@ namespace Celeste.Mod.ZalrotrasDSides
             // The final position is the constructor position plus the entity data position.
             this.Position += data.Position;
 
-            Add(holdableCollider = new HoldableCollider(OnHoldable, null));
+            Add(holdableCollider = new HoldableCollider(OnHoldable));
         }
 
         public override void Update()
@@ -53,9 +53,8 @@ namespace Celeste.Mod.ZalrotrasDSides
         {
             base.Awake(scene);
             base.Collider = new Hitbox(16f, 16f, -8f, -8f);
-            base.Add(new PlayerCollider(new Action<Player>(this.OnPlayer), null, null));
+            base.Add(new PlayerCollider(this.OnPlayer));
             var level = scene as Level;
-            var p = scene.Tracker.GetEntity<Player>();
 
 
 
@@ -82,11 +81,11 @@ namespace Celeste.Mod.ZalrotrasDSides
             sprite.OnLoop = delegate (string anim)
             {
                 Audio.Play("event:/game/general/crystalheart_pulse", this.Position);
-                level.Displacement.AddBurst(this.Position, 0.35f, 8f, 48f, 0.25f, null, null);
+                level.Displacement.AddBurst(this.Position, 0.35f, 8f, 48f, 0.25f);
             };
             // With no poem attribute and endLevel set, the chapter's own poem is used through the
             // "poem_" dialog key. Otherwise an empty attribute means no poem.
-            if ((collectText.Length == 0 || collectText == "") && completeArea)
+            if (collectText.Length == 0 && completeArea)
             {
                 AreaKey area = (base.Scene as Level).Session.Area;
                 string poemID = AreaData.Get(base.Scene as Level).Mode[(int)area.Mode].PoemID;
@@ -217,8 +216,7 @@ namespace Celeste.Mod.ZalrotrasDSides
             // Retry is turned off once collection starts.
             level.CanRetry = false;
             string sfxSoundName = "event:/game/general/crystalheart_blue_get";
-            ZalrotrasDSides.HeartTier tier;
-            switch (tier = this.tier)
+            switch (this.tier)
             {
                 case ZalrotrasDSides.HeartTier.Blue:
                     sfxSoundName = "event:/game/general/crystalheart_blue_get";
@@ -277,14 +275,14 @@ namespace Celeste.Mod.ZalrotrasDSides
 
             Engine.TimeRate = 1f;
             // FrozenUpdate keeps this routine running after the level is frozen.
-            base.Tag = (int)Tags.FrozenUpdate;
+            base.Tag = Tags.FrozenUpdate;
             level.Frozen = true;
             RegisterAsCollected(level, poemID);
             if (shouldShowPoem())
             {
                 // The tier number picks the poem style; gold shows at full strength, other tiers
                 // at 0.6.
-                poem = new Poem(collectText, (int)tier, (tier == ZalrotrasDSides.HeartTier.Gold) ? 1f : 0.6f);
+                poem = new Poem(collectText, (int)this.tier, (this.tier == ZalrotrasDSides.HeartTier.Gold) ? 1f : 0.6f);
                 poem.Alpha = 0f;
                 base.Scene.Add(poem);
                 for (float p = 0f; p < 1f; p += Engine.RawDeltaTime)
@@ -323,32 +321,29 @@ namespace Celeste.Mod.ZalrotrasDSides
                 level.CanRetry = true;
                 level.FormationBackdrop.Display = false;
                 Engine.TimeRate = 1f;
-                if (teleportToGoldRoom)
+                // The teleport is deferred to the end of the frame, so it happens after the
+                // current update.
+                level.OnEndOfFrame += delegate
                 {
-                    // The teleport is deferred to the end of the frame, so it happens after the
-                    // current update.
-                    level.OnEndOfFrame += delegate
+                    CassetteBlockManager entity = level.Tracker.GetEntity<CassetteBlockManager>();
+                    if (entity != null)
                     {
-                        CassetteBlockManager entity = level.Tracker.GetEntity<CassetteBlockManager>();
-                        if (entity != null)
-                        {
-                            entity.StopBlocks();
-                            entity.Active = false;
-                            entity.RemoveSelf();
-                        }
+                        entity.StopBlocks();
+                        entity.Active = false;
+                        entity.RemoveSelf();
+                    }
 
-                        level.TeleportTo(player, "gold00", Player.IntroTypes.WakeUp);
-                        if (level.Wipe != null)
-                        {
-                            level.Wipe.Cancel();
-                        }
-                        new FadeWipe(level, wipeIn: true)
-                        {
-                            Duration = 1f
-                        };
-                        ScreenWipe.WipeColor = Color.Black;
+                    level.TeleportTo(player, "gold00", Player.IntroTypes.WakeUp);
+                    if (level.Wipe != null)
+                    {
+                        level.Wipe.Cancel();
+                    }
+                    new FadeWipe(level, wipeIn: true)
+                    {
+                        Duration = 1f
                     };
-                }
+                    ScreenWipe.WipeColor = Color.Black;
+                };
             }
             else
             {
@@ -362,9 +357,8 @@ namespace Celeste.Mod.ZalrotrasDSides
                     SaveData.Instance.SetCheckpoint(level.Session.Area, "gold00");
                 }
 
-                var goldSavedDuration = 3.25f;
                 FadeWipe fadeWipe = new FadeWipe(level, wipeIn: false);
-                fadeWipe.Duration = goldSavedDuration;
+                fadeWipe.Duration = 3.25f;
                 // Waits out the 3.25 s fade before completing the area.
                 yield return fadeWipe.Duration;
 
@@ -376,8 +370,8 @@ namespace Celeste.Mod.ZalrotrasDSides
         public void OnHoldable(Holdable h)
         {
             var player = base.Scene.Tracker.GetEntity<Player>();
-            bool risingWave = h.Dangerous(this.holdableCollider);
-            if (!this.collected && player != null && risingWave)
+            bool dangerous = h.Dangerous(this.holdableCollider);
+            if (!this.collected && player != null && dangerous)
             {
                 this.Collect(player);
             }
