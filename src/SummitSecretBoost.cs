@@ -45,7 +45,6 @@ namespace Celeste.Mod.ZalrotrasDSides
             });
 
             base.EndCutscene(level, true);
-            yield break;
         }
 
         public IEnumerator LockMaddyHeight(Player p)
@@ -56,7 +55,6 @@ namespace Celeste.Mod.ZalrotrasDSides
                 yield return null;
             }
             yield return 0;
-            yield break;
         }
 
         public IEnumerator UnlockMaddyHeight()
@@ -72,13 +70,11 @@ namespace Celeste.Mod.ZalrotrasDSides
             // ZoomTo takes a point relative to the camera, so the camera position is subtracted.
             // The focus is 3 px above the player, at 2x zoom over 0.5 s.
             yield return base.Level.ZoomTo(player.Position - base.Level.Camera.Position + new Vector2(0f, -3f), 2f, 0.5f);
-            yield break;
         }
 
         public IEnumerator ResetZoom()
         {
             yield return base.Level.ZoomBack(1.2f);
-            yield break;
         }
 
         public override void OnEnd(Level level)

@@ -73,7 +73,6 @@ namespace Celeste.Mod.ZalrotrasDSides
                 Ponder
             });
             base.EndCutscene(level, true);
-            yield break;
         }
 
         private IEnumerator Ponder()
@@ -85,22 +84,20 @@ namespace Celeste.Mod.ZalrotrasDSides
             this.player.Facing = Facings.Left;
             yield return this.player.DummyWalkTo(this.player.Position.X - 8f);
             yield return 0.1f;
-            yield break;
         }
 
         private IEnumerator BadelineAppears()
         {
             this.player.Dashes = 1;
             base.Level.Add(badeline = new BadelineDummy(this.player.Position));
-            this.Level.Displacement.AddBurst(player.Center, 0.5f, 8f, 32f, 0.5f, null, null);
+            this.Level.Displacement.AddBurst(player.Center, 0.5f, 8f, 32f, 0.5f);
             Audio.Play("event:/char/badeline/maddy_split", this.player.Position);
             badeline.Sprite.Scale.X = 1f;
             // Floats to 16 px left of and 16 px above the player.
-            yield return badeline.FloatTo(this.player.Position + new Vector2(-16f, -16f), new int?(1), false, false, false);
+            yield return badeline.FloatTo(this.player.Position + new Vector2(-16f, -16f), 1, false, false, false);
 
             this.player.Facing = Facings.Left;
             yield return null;
-            yield break;
         }
 
         private IEnumerator BadelineVanishes()
@@ -111,7 +108,6 @@ namespace Celeste.Mod.ZalrotrasDSides
             Input.Rumble(RumbleStrength.Medium, RumbleLength.Medium);
             badeline = null;
             yield return 0.8f;
-            yield break;
         }
 
         public static void AddBadelineBoost(Player player, Level level)
@@ -141,8 +137,8 @@ namespace Celeste.Mod.ZalrotrasDSides
             player.Visible = true;
             player.StateMachine.State = 0;
             // Dummy walks can leave fractional positions; the casts truncate them to whole pixels.
-            this.player.X = (float)((int)this.player.X);
-            this.player.Y = (float)((int)this.player.Y);
+            this.player.X = (int)this.player.X;
+            this.player.Y = (int)this.player.Y;
             if (badeline != null)
             {
                 badeline.RemoveSelf();
